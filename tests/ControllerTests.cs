@@ -33,8 +33,9 @@ public class ControllerTests
 			finally { Application.Exit(); }
 		});
 		thread.SetApartmentState(ApartmentState.STA);
+		thread.IsBackground = true;
 		thread.Start();
-		thread.Join();
+		Assert.True(thread.Join(30000), "the form did not answer within 30 s");
 		if (failure != null) failure.Throw();
 	}
 
@@ -50,7 +51,7 @@ public class ControllerTests
 	static bool ServerRunsWith(string arguments)
 	{
 		return Directory.GetDirectories("/proc").Any(d => {
-			try { return File.ReadAllText(d + "/cmdline").Replace('\0', ' ').Contains("RenderServer.exe " + arguments); }
+			try { return File.ReadAllText(d + "/cmdline").Replace('\0', ' ').Contains("RenderServer.exe " + arguments + " "); }
 			catch (IOException) { return false; }
 			catch (UnauthorizedAccessException) { return false; }
 		});
@@ -66,12 +67,11 @@ public class ControllerTests
 		return form;
 	}
 
-	static Control Status(Controller form, string expected)
+	static void Status(Controller form, string expected)
 	{
 		Control status = form.Controls["labelStatus"];
 		PumpUntil(() => status.Text == expected);
 		Assert.Equal(expected, status.Text);
-		return status;
 	}
 
 	[Fact]
