@@ -73,7 +73,7 @@ namespace RenderServerController
 				LastCheckedForUpdatesAt = DateTime.Now;
 				NewInstallerDownloadedTo = null;
 				WebClient downloader = new WebClient();
-                string hostUrl = "http://extensions.mitavan.example/versions/renderAccelerator/";
+                string hostUrl = "https://extensions.mitavan.example/versions/renderAccelerator/";
 				Uri url = new Uri(
 					hostUrl 
 					+ AutoUpdateHandler.msiFileNameBase + ".xml"

@@ -4,15 +4,18 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using System.Windows.Forms;
 using RenderServerController;
 using RenderServerController.AutoUpdate;
 using Xunit;
+using Controller = RenderServerController.RenderServerController;
 
 public class AutoUpdateTests : IDisposable
 {
 	readonly string site = Path.Combine(Path.GetTempPath(), "update_site_" + Guid.NewGuid());
 	readonly string published;
 	readonly Process siteServer;
+	readonly string exeFolder = Path.GetDirectoryName(typeof(AutoUpdateHandler).Assembly.Location);
 	readonly AutoUpdateHandler handler = new AutoUpdateHandler(new RenderServerSettings());
 
 	internal static int FreePort()
@@ -30,7 +33,6 @@ public class AutoUpdateTests : IDisposable
 		published = Path.Combine(site, "versions", "renderAccelerator");
 		Directory.CreateDirectory(published);
 		int port = FreePort();
-		string exeFolder = Path.GetDirectoryName(typeof(AutoUpdateHandler).Assembly.Location);
 		siteServer = Process.Start(new ProcessStartInfo("python3", "\"" + Path.Combine(exeFolder, "update_site.py") + "\" \"" + site + "\" " + port) { UseShellExecute = false });
 		for (int tries = 0; tries < 50; tries++) {
 			try { using (new TcpClient("127.0.0.1", port)) break; }
@@ -54,15 +56,22 @@ public class AutoUpdateTests : IDisposable
 	}
 
 	[Fact]
-	public void ANewerVersionIsFoundAndItsInstallerDownloaded()
+	public void TheProgramInstallsANewerVersionAndExitsWithTheServerStopped()
 	{
 		string installerText = "installer " + Guid.NewGuid();
 		Publish("99.0", installerText);
+		string log = Path.Combine(exeFolder, "msiexec.log");
+		File.Delete(log);
+		// Mono may still run the form's timers after the exit call, in the same pass as the update's tick.
+		Thread program = new Thread(() => { Application.Run(new Controller(false)); Thread.Sleep(600); Application.DoEvents(); }) { IsBackground = true };
+		program.SetApartmentState(ApartmentState.STA);
+		program.Start();
 
-		handler.CheckForUpdatesSlow();
-
-		Assert.Equal(Path.Combine(Path.GetTempPath(), "CETRenderServer.msi"), handler.NewInstallerDownloadedTo);
-		Assert.Equal(installerText, File.ReadAllText(handler.NewInstallerDownloadedTo));
+		Assert.True(program.Join(30000), "the program did not exit within 30 s");
+		for (int tries = 0; tries < 50 && !File.Exists(log); tries++) Thread.Sleep(100);
+		Assert.Equal("/i " + Path.Combine(Path.GetTempPath(), "CETRenderServer.msi") + "\n", File.ReadAllText(log));
+		Assert.Equal(installerText, File.ReadAllText(Path.Combine(Path.GetTempPath(), "CETRenderServer.msi")));
+		Assert.False(ControllerTests.ServerRunsWith("-address"));
 	}
 
 	[Fact]

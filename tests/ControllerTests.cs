@@ -48,7 +48,7 @@ public class ControllerTests
 		}
 	}
 
-	static bool ServerRunsWith(string arguments)
+	internal static bool ServerRunsWith(string arguments)
 	{
 		return Directory.GetDirectories("/proc").Any(d => {
 			try { return File.ReadAllText(d + "/cmdline").Replace('\0', ' ').Contains("RenderServer.exe " + arguments + " "); }

@@ -269,6 +269,7 @@ namespace RenderServerController
                 Hide();
             }
             else {
+                allowedStart = false;
                 host.StopServer();
                 this.notifyIcon1.Visible = false;
             }
