@@ -60,6 +60,7 @@ public class AutoUpdateTests : IDisposable
 	{
 		string installerText = "installer " + Guid.NewGuid();
 		Publish("99.0", installerText);
+		string installer = Path.Combine(Path.GetTempPath(), "CETRenderServer.msi");
 		string log = Path.Combine(exeFolder, "msiexec.log");
 		File.Delete(log);
 		// Mono may still run the form's timers after the exit call, in the same pass as the update's tick.
@@ -69,8 +70,8 @@ public class AutoUpdateTests : IDisposable
 
 		Assert.True(program.Join(30000), "the program did not exit within 30 s");
 		for (int tries = 0; tries < 50 && !File.Exists(log); tries++) Thread.Sleep(100);
-		Assert.Equal("/i " + Path.Combine(Path.GetTempPath(), "CETRenderServer.msi") + "\n", File.ReadAllText(log));
-		Assert.Equal(installerText, File.ReadAllText(Path.Combine(Path.GetTempPath(), "CETRenderServer.msi")));
+		Assert.Equal("/i " + installer + "\n", File.ReadAllText(log));
+		Assert.Equal(installerText, File.ReadAllText(installer));
 		Assert.False(ControllerTests.ServerRunsWith("-address"));
 	}
 
